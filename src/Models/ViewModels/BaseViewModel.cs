@@ -1,0 +1,11 @@
+using Prism.Mvvm;
+
+namespace MFWorkStation.Models.ViewModels
+{
+    /// <summary>
+    /// ViewModel 基类
+    /// </summary>
+    public class BaseViewModel : BindableBase
+    {
+    }
+}

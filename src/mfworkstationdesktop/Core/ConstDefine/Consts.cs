@@ -1,0 +1,181 @@
+using System;
+
+namespace MFWorkStation.Core.ConstDefine
+{
+    public static class Consts
+    {
+        public static String Version = "V1.01";
+
+        public enum REALTIME_DATA_CODE_E
+        {
+            REALTIME_DATA_CODE_FSENSOR_INS_DATA = 0xC8,
+            REALTIME_DATA_CODE_FSENSOR_ACC_DATA,
+            REALTIME_DATA_CODE_FSENSOR_VOL_DATA,
+            REALTIME_DATA_CODE_FSENSOR_MIX_DATA
+        };
+
+        public enum DEVICE_MODEL_TYPE_CODE
+        {
+            DEVICE_MODEL_TYPE_LZR = 0,
+            DEVICE_MODEL_TYPE_MFM,
+            DEVICE_MODEL_TYPE_MFC,
+            DEVICE_MODEL_TYPE_MAX,
+            DEVICE_MODEL_TYPE_BUTT
+        };
+
+        public enum DEVICE_MEASURING_RANGE_CODE
+        {
+            MEASURING_RANGE_5L = 0,
+            MEASURING_RANGE_10L,
+            MEASURING_RANGE_20L,
+            MEASURING_RANGE_60L,
+            MEASURING_RANGE_100L,
+            MEASURING_RANGE_200L,
+            MEASURING_RANGE_300L,
+            MEASURING_RANGE_400L,
+            MEASURING_RANGE_700L,
+            MEASURING_RANGE_800L,
+            MEASURING_RANGE_999L,
+            MEASURING_RANGE_1500L,
+            MEASURING_RANGE_2000L,
+            MEASURING_RANGE_3000L,
+            MEASURING_RANGE_MAX,
+            MEASURING_RANGE_BUTT
+        };
+
+        public static int[] MeasuringRage = { 10, 20, 60, 100, 200, 300, 400, 700, 800, 1000, 1500, 2000, 3000 };
+        public enum STAT_ACTION_CODE
+        {
+            STAT_ACTION_CODE_RESET = 0,
+            STAT_ACTION_CODE_UPDATE,
+            STAT_ACTION_CODE_MAX,
+            STAT_ACTION_CODE_BUTT
+        };
+
+        public enum ALARM_ACTION_CODE
+        {
+            ALARM_ACTION_COCE_CLEAR = 0,
+            ALARM_ACTION_COCE_SET,
+            ALARM_ACTION_COCE_MAX,
+            ALARM_ACTION_COCE_BUTT
+        };
+
+        public enum USER_ROLE_LEVEL_E
+        {
+            USER_ROLE_LEVEL_GUEST = 0,
+            USER_ROLE_LEVEL_NORMAL,
+            USER_ROLE_LEVEL_ADMIN,
+            USER_ROLE_LEVEL_ROOT,
+
+            USER_ROLE_LEVEL_MAX,
+            USER_ROLE_LEVEL_BUTT
+        };
+
+        public enum ERROR_CODE_E
+        {
+            RESULT_SUCCESS = 0,
+            RESULT_GENERAL_ERROR = 1,
+
+            // 通信类别错误
+            RESULT_UART_NOT_USABLE = 10,
+            RESULT_UART_READ_FAILED,
+            RESULT_UART_WRITE_FAILED,
+            RESULT_UART_OPERATE_FAILED,
+            RESULT_UART_RW_TIMEOUT,
+            RESULT_UART_RW_EXCEPTION,
+            RESULT_MODBUS_INVALID_FRAME = 20,
+            RESULT_NETWORK_SEND_FAILED = 30,
+            RESULT_NETWORK_READ_FAILED,
+            RESULT_NETWORK_TRANS_TIMEOUT,
+
+            RESULT_DB_EXCEPTION = 40,
+            RESULT_DB_DUMP_RECORD,  // 重复记录
+            RESULT_DB_NO_RECORD,  //  无满足记录
+            RESULT_DB_RELATED_CONFLICT_RECORD,  // 记录有关联数据，操作被拒绝
+
+            // 软件类别错误
+            RESULT_INVALID_CORE_HANDLE = 100,
+            RESULT_MEMORY_ALLOC_FAILED,
+            RESULT_HARDWARE_FAILED,
+            RESULT_EXCEED_SERVER_MAX_CAPABICTY,
+            RESULT_SYSTEM_INTERNAL_ERROR,
+            RESULT_FUNCTION_TIME_OUT,
+            RESULT_NO_AVAILABLE_RESOURCE,
+            RESULT_INVALID_SQL_STATEMENT,
+            RESULT_OPEN_DATABASE_FAILED,
+            RESULT_EXE_SQL_STATEMENT_FAILED,
+            RESULT_OPEN_LIBRARY_FAILED,
+            RESULT_LIBRARY_METHOD_CALL_FAILED,
+            RESULT_DATABASE_NOT_ONLINE,
+            RESULT_INVALID_VALUE,
+
+            // 参数错误
+            RESULT_INVALID_PARA = 200,
+            RESULT_INVALID_PAYLOAD,
+            RESULT_NO_MESSAGE_FOUND,
+            RESULT_INVALID_MESSAGE,
+            RESULT_UNSUPPORT_MESSAGE_TYPE,
+            RESULT_DUPLICATE_USERNAME,
+            RESULT_DUPLICATE_EMAIL,
+            RESULT_ILLEGAL_DEVICE_REQUEST,
+            RESULT_DEVICE_NOT_ONLINE,
+            RESULT_USER_NOT_ONLINE,
+            RESULT_USER_ALREADY_ONLINE,
+            RESULT_USER_NOT_EXIST,
+            RESULT_DEVICE_NOT_EXIST,
+            RESULT_USER_PASSWORD_CHECK_FAILED,
+            RESULT_COMPANY_NOT_EXIST,
+            RESULT_DUPLICATE_ERROR,
+            RESULT_SERVER_NOT_ONLINE,
+            RESULT_NO_AVAILABLE_SPECTATOR,
+            RESULT_ILLEGAL_REQUEST,
+            RESULT_DEVICE_EXISTED,
+            RESULT_USER_EXISTED,
+            RESULT_OP_AUTHORITY_CHECK_FAILED,
+
+            // 数据集类错误
+            RESULT_INVALID_DS_INSTANCE = 300,
+            RESULT_DUMPLICATE_DATA_SET,
+            RESULT_DATA_SET_NOT_EXIST,
+            RESULT_DATA_SET_EMPTY,
+
+            RESULT_CONNECTION_FAILED = 400,
+
+            RESULT_DUPLICATE_TIMER_SOURCE = 500,
+            RESULT_NO_EXISTED_TIMER_SOURCE,
+
+            RESULT_MAX,
+            RESULT_BUTT
+        };
+
+        public enum INNER_MESSAGE_CODE_E
+        {
+            INNER_MESSAGE_CODE_INITIALIZE_CONTROL = 99,
+            INNER_MESSAGE_CODE_AUTO_SEARCHING_STARTED = 100,
+            INNER_MESSAGE_CODE_AUTO_SEARCHING_STOPPED,
+            INNER_MESSAGE_CODE_AUTO_SEARCHING_FINISHED,
+            INNER_MESSAGE_CODE_AUTO_SEARCHING_STATUS,
+            INNER_MESSAGE_CODE_MBSLAVE_UPDATE = INNER_MESSAGE_CODE_AUTO_SEARCHING_STATUS + 7,
+
+            INNER_MESSAGE_CODE_RMP_RELOAD_ENDPOINT = 200,
+            INNER_MESSAGE_CODE_RMP_INSERT_ENDPOINT,
+            INNER_MESSAGE_CODE_RMP_UPDATE_ENDPOINT,
+            INNER_MESSAGE_CODE_RMP_DELETE_ENDPOINT,
+            INNER_MESSAGE_CODE_RMP_REPLACE_ENDPOINT,
+
+            INNER_MESSAGE_CODE_RMP_SCR_SIZE_CHANGED = 300,
+
+            INNER_MESSAGE_CODE_MAX,
+            INNER_MESSAGE_CODE_BUTT
+        };
+
+        public enum CONTROL_MESSAGE_CODE_E
+        {
+            CONTROL_MESSAGE_CODE_CHOOSING = 10,
+
+            CONTROL_MESSAGE_CODE_MAX,
+            CONTROL_MESSAGE_CODE_BUTT
+        };
+
+    }
+}
