@@ -136,7 +136,7 @@ namespace MFWorkStation
                 return;
             }
 
-            if(ModbusHelper.Instance.RegistNewModbusOperator(mModel.CurrentUartName, int.Parse(mModel.CurrentBaudrate)) != MFW_STATUS.NoError)
+            if(ModbusHelper.Instance.RegistNewModbusOperator(mModel.CurrentUartName, int.Parse(mModel.CurrentBaudrate), 0, 8, 1) != ERROR_CODE_E.RESULT_SUCCESS)
             {
                 CustomMessageBox cbox_ = new CustomMessageBox("错误", $"无法打开此串口:{mModel.CurrentUartName}", CustomMessageBox.DIALOG_ICON.ERROR, ok: true);
                 cbox_.ShowDialog();
@@ -157,7 +157,7 @@ namespace MFWorkStation
         /// <param name="e"></param>
         private void OnDisConnectUart(object sender, RoutedEventArgs e)
         {
-            if(ModbusHelper.Instance.DeleteNewModbusOperator(mModel.CurrentUartName) != MFW_STATUS.NoError)
+            if(ModbusHelper.Instance.DeleteNewModbusOperator(mModel.CurrentUartName) != ERROR_CODE_E.RESULT_SUCCESS)
             {
                 CustomMessageBox cbox_ = new CustomMessageBox("错误", $"无法关闭此串口:{mModel.CurrentUartName}，串口不存在或者已被关闭", CustomMessageBox.DIALOG_ICON.ERROR, ok: true);
                 cbox_.ShowDialog();
@@ -239,7 +239,7 @@ namespace MFWorkStation
             }
 
             SlaveVendorInfo sInfo = new SlaveVendorInfo();
-            if (AppCore.Instance.GetSlaveVendorInfo(mModel.CurrentUartName, mModel.SlaveId, ref sInfo) != MFW_STATUS.NoError)
+            if (AppCore.Instance.GetSlaveVendorInfo(mModel.CurrentUartName, mModel.SlaveId, ref sInfo) != ERROR_CODE_E.RESULT_SUCCESS)
             {
                 CustomMessageBox cbox_ = new CustomMessageBox("错误", "无法读取设备型号信息，请检查串口是否正常或设备是否正常运行！", CustomMessageBox.DIALOG_ICON.ERROR, ok: true);
                 cbox_.ShowDialog();

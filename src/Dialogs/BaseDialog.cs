@@ -1,4 +1,3 @@
-using MFWorkStation.ViewModels.Controls;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -28,6 +28,13 @@ namespace MFWorkStation.Dialogs
             this.ShowNO = no;
         }
 
+        /// <summary>
+        /// ok: 只显示YES的提示框；否则显示YES/NO供确认
+        /// </summary>
+        public CustomMessageBox(string title, string content, DIALOG_ICON icon, bool ok = false) : this(title, content, icon, true, !ok)
+        {
+        }
+
         private void OnCloseMessageBox(object sender, MouseButtonEventArgs e)
         {
             DialogResult = false;

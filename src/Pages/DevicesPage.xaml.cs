@@ -4,7 +4,6 @@ using MFWorkStation.Core;
 using MFWorkStation.Core.Events;
 using MFWorkStation.Models.ViewModels;
 using MFWorkStation.Utility;
-using Prism.Commands;
 using Prism.Events;
 using System;
 using System.Linq;

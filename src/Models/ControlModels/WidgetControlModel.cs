@@ -1,5 +1,4 @@
 using MFWorkStation.Core.Events;
-using MFWorkStation.ViewModels.Controls;
 using Prism.Mvvm;
 using System;
 using System.Collections.ObjectModel;

@@ -10,8 +10,6 @@ using MFWorkStation.Core.ConstDefine;
 using static MFWorkStation.Core.ConstDefine.Consts;
 using MFWorkStation.Utility;
 using MFWorkStation.Models.ControlModels;
-using MFWorkStation.DataAccess.Model;
-using MFWorkStation.DataAccess.Repository;
 using MFWorkStation.Dialogs;
 
 

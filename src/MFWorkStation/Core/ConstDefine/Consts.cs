@@ -3,27 +3,9 @@ namespace MFWorkStation.Core.ConstDefine
     /// <summary>
     /// 常量定义类
     /// </summary>
-    public class Consts
+    public static partial class Consts
     {
     
-        /// <summary>
-        /// 结果代码
-        /// </summary>
-        public enum ERROR_CODE_E
-        {
-            RESULT_SUCCESS,                         //成功
-            RESULT_UART_BUSY,                       // 文件繁忙
-            RESULT_UART_TIMEOUT,                    // 串口超时
-            RESULT_TCP_NET_TIMEOUT,                 //TCP网络结果
-            RESULT_UDP_NET_TIMEOUT,                 //UDP网络结果
-            RESULT_FUNCTION_TIME_OUT,                // 功能超时
-            RESULT_REG_WRITE_ERROR,
-            RESULT_REG_READ_RRROR = 14,
-            RESULT_REG_R_EXCEPTION = 15,
-            RESULT_UART_NOT_USABLE,
-            RESULT_EXCEPTION
-        }
-
         /// <summary>
         /// 广播链路层消息类型
         /// </summary>

@@ -65,7 +65,7 @@ namespace MFWorkStation.Core.Modbus
                     {
                         _SemGuard.Release();
                         LogManager.Error(new Exception(String.Format("站号{0} 串口{1} 读线圈{2} 错误:{3}", slaveAddress, _Port.PortName, startAddress, ex.Message)));
-                        return ex is TimeoutException ? ERROR_CODE_E.RESULT_REG_READ_RRROR : ERROR_CODE_E.RESULT_REG_R_EXCEPTION;
+                        return ex is TimeoutException ? ERROR_CODE_E.RESULT_UART_RW_TIMEOUT : ERROR_CODE_E.RESULT_UART_RW_EXCEPTION;
                     }
 
                     return ERROR_CODE_E.RESULT_SUCCESS;
@@ -95,7 +95,7 @@ namespace MFWorkStation.Core.Modbus
                     {
                         _SemGuard.Release();
                         LogManager.Error(new Exception(String.Format("站号{0} 串口{1} 读寄存器{2} 错误:{3}", slaveAddress, _Port.PortName, startAddress, ex.Message)));
-                        return ex is TimeoutException ? ERROR_CODE_E.RESULT_REG_READ_RRROR : ERROR_CODE_E.RESULT_REG_R_EXCEPTION;
+                        return ex is TimeoutException ? ERROR_CODE_E.RESULT_UART_RW_TIMEOUT : ERROR_CODE_E.RESULT_UART_RW_EXCEPTION;
                     }
 
                     return ERROR_CODE_E.RESULT_SUCCESS;
@@ -123,7 +123,7 @@ namespace MFWorkStation.Core.Modbus
                     {
                         _SemGuard.Release();
                         LogManager.Error(new Exception(String.Format("串口{0} 写线圈错误:{1}", _Port.PortName, ex.Message)));
-                        return ex is TimeoutException ? ERROR_CODE_E.RESULT_REG_READ_RRROR : ERROR_CODE_E.RESULT_REG_R_EXCEPTION;
+                        return ex is TimeoutException ? ERROR_CODE_E.RESULT_UART_RW_TIMEOUT : ERROR_CODE_E.RESULT_UART_RW_EXCEPTION;
                     }
 
                     return ERROR_CODE_E.RESULT_SUCCESS;
@@ -151,7 +151,7 @@ namespace MFWorkStation.Core.Modbus
                     {
                         _SemGuard.Release();
                         LogManager.Error(new Exception(String.Format("串口{0} 写寄存器错误:{1}", _Port.PortName, ex.Message)));
-                        return ex is TimeoutException ? ERROR_CODE_E.RESULT_REG_READ_RRROR : ERROR_CODE_E.RESULT_REG_R_EXCEPTION;
+                        return ex is TimeoutException ? ERROR_CODE_E.RESULT_UART_RW_TIMEOUT : ERROR_CODE_E.RESULT_UART_RW_EXCEPTION;
                     }
 
                     return ERROR_CODE_E.RESULT_SUCCESS;

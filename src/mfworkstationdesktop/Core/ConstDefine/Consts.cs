@@ -2,7 +2,7 @@ using System;
 
 namespace MFWorkStation.Core.ConstDefine
 {
-    public static class Consts
+    public static partial class Consts
     {
         public static String Version = "V1.01";
 

@@ -1,0 +1,26 @@
+using MFWorkStation.Core.ConstDefine;
+using Xunit;
+using static MFWorkStation.Core.ConstDefine.Consts;
+using static MFWorkStation.Utility.ToolsUtility;
+
+namespace MFWorkStation.Tests
+{
+    public class RuleTests
+    {
+        /// <summary>
+        /// 添加设备：量程与型号来自两个厂商寄存器，不支持的设备被拒绝
+        /// </summary>
+        [Fact]
+        public void VendorRegistersGiveRangeAndModel()
+        {
+            SlaveVendorInfo mfc200 = new SlaveVendorInfo { vendor1 = 1 << 8, vendor2 = 2 };
+            Assert.Equal(DEVICE_MEASURING_RANGE_CODE.MEASURING_RANGE_200L, FSensor.GetSensorFRange(mfc200));
+            Assert.Equal(DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MFC, FSensor.GetModelType(mfc200));
+            Assert.True(FSensor.IsLegalDevice(mfc200));
+
+            Assert.False(FSensor.IsLegalDevice(new SlaveVendorInfo { vendor1 = 0, vendor2 = 1 }));
+            Assert.False(FSensor.IsLegalDevice(new SlaveVendorInfo { vendor1 = 11 << 8, vendor2 = 1 }));
+            Assert.False(FSensor.IsLegalDevice(new SlaveVendorInfo { vendor1 = 8 << 8, vendor2 = 3 }));
+        }
+    }
+}
