@@ -122,7 +122,7 @@ namespace MFWorkStation
         /// <param name="e"></param>
         private void OnConnectUart(object sender, RoutedEventArgs e)
         {
-            if (mModel.CurrentUartName.Count() == 0)
+            if (string.IsNullOrEmpty(mModel.CurrentUartName))
             {
                 CustomMessageBox mbox = new CustomMessageBox("提示", "请先选择需要操作的串口！", CustomMessageBox.DIALOG_ICON.PROMPT, ok: true);
                 mbox.ShowDialog();
@@ -216,7 +216,7 @@ namespace MFWorkStation
                 return;
             }
 
-            if(mModel.SlaveId == null)
+            if(string.IsNullOrEmpty(mModel.SlaveId))
             {
                 CustomMessageBox mbox = new CustomMessageBox("提示", "请输入站号！", CustomMessageBox.DIALOG_ICON.PROMPT, ok: true);
                 mbox.ShowDialog();
@@ -286,8 +286,11 @@ namespace MFWorkStation
                 case INNER_MESSAGE_CODE_E.INNER_MESSAGE_CODE_AUTO_SEARCHING_FINISHED:
                     mModel.PromptString1 = $"提示：自动扫描完成，发现{mModel.AutoSearchItems.Count()}个设备";
                     mModel.PromptString2 = "";
-                    ButtonAutoSearching.Content = "开始搜索";
-                    ButtonAutoSearching.Foreground = Brushes.White;
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        ButtonAutoSearching.Content = "开始搜索";
+                        ButtonAutoSearching.Foreground = Brushes.White;
+                    }));
                     break;
                 case INNER_MESSAGE_CODE_E.INNER_MESSAGE_CODE_AUTO_SEARCHING_STATUS:
                     mModel.ScanProgress = int.Parse(obj.Uid) * 100 / 254;

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using MFWorkStation.Core.ConstDefine;
 
 namespace MFWorkStation.Dialogs
 {
@@ -11,6 +12,7 @@ namespace MFWorkStation.Dialogs
         public DialogAbout() : base()
         {
             InitializeComponent();
+            TitleText.Text = "MFWorkStation " + Consts.Version;
         }
 
         public override void OnCleanup()

@@ -22,5 +22,17 @@ namespace MFWorkStation.Tests
             Assert.False(FSensor.IsLegalDevice(new SlaveVendorInfo { vendor1 = 11 << 8, vendor2 = 1 }));
             Assert.False(FSensor.IsLegalDevice(new SlaveVendorInfo { vendor1 = 8 << 8, vendor2 = 3 }));
         }
+
+        /// <summary>
+        /// 报警与流量控制的检查按本地量程码取最大量程
+        /// </summary>
+        [Fact]
+        public void MeasuringRangeLimitsFollowRangeCodes()
+        {
+            for (DEVICE_MEASURING_RANGE_CODE code = 0; code < DEVICE_MEASURING_RANGE_CODE.MEASURING_RANGE_MAX; code++)
+            {
+                Assert.Equal(FSensor.LocalizeFlowRangeCode(code), Consts.MeasuringRage[(int)code] + "L");
+            }
+        }
     }
 }

@@ -158,6 +158,7 @@ namespace MFWorkStation.Core
                 ushort[] res = new ushort[2];
                 if (addr > 254)
                 {
+                    Instance.IsAutoSearchRunning = false;
                     Instance.Aggregator.GetEvent<InnerMessageEvent>().Publish(
                         new InnerMessage
                         {

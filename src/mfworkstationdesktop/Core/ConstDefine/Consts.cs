@@ -43,7 +43,7 @@ namespace MFWorkStation.Core.ConstDefine
             MEASURING_RANGE_BUTT
         };
 
-        public static int[] MeasuringRage = { 10, 20, 60, 100, 200, 300, 400, 700, 800, 1000, 1500, 2000, 3000 };
+        public static int[] MeasuringRage = { 5, 10, 20, 60, 100, 200, 300, 400, 700, 800, 1000, 1500, 2000, 3000 };
         public enum STAT_ACTION_CODE
         {
             STAT_ACTION_CODE_RESET = 0,
