@@ -29,7 +29,7 @@ namespace MFWorkStation.Utility
 
             public static bool IsInt(string value)
             {
-                return System.Text.RegularExpressions.Regex.IsMatch(value, @"^[+-]?\d*$");
+                return System.Text.RegularExpressions.Regex.IsMatch(value, @"^[+-]?\d+$");
             }
 
             public static bool IsUnsign(string value)

@@ -24,6 +24,17 @@ namespace MFWorkStation.Tests
         }
 
         /// <summary>
+        /// 添加设备：站号须是整数（否则提示，而不是 int.Parse 出错）
+        /// </summary>
+        [Fact]
+        public void StationIdMustBeAnInteger()
+        {
+            Assert.True(Validation.IsInt("12"));
+            Assert.False(Validation.IsInt("-"));
+            Assert.False(Validation.IsInt("1a"));
+        }
+
+        /// <summary>
         /// 报警与流量控制的检查按本地量程码取最大量程
         /// </summary>
         [Fact]
