@@ -68,7 +68,7 @@ namespace MFWorkStation
                         "\r\n(1) 发生错误：" + Environment.NewLine +
                         "(2) 错误源：" + e.Exception.InnerException.Source + Environment.NewLine +
                         "(3) 错误信息：" + e.Exception.Message + Environment.NewLine +
-                        "(4) 详细信息：" + e.Exception.Message + Environment.NewLine +
+                        "(4) 详细信息：" + e.Exception.InnerException.Message + Environment.NewLine +
                         "(5) 报错区域：" + e.Exception.InnerException.StackTrace +
                         "(6) 堆栈信息：" + e.Exception.StackTrace));
                 }

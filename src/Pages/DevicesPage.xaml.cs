@@ -76,6 +76,8 @@ namespace MFWorkStation.Pages
                     mModel.ReplaceControl(obj.Uid, obj.Content as string);
                     break;
                 case INNER_MESSAGE_CODE_E.INNER_MESSAGE_CODE_RMP_UPDATE_ENDPOINT:
+                    mModel.UpdateControl(obj.Uid);
+                    Reload();
                     break;
                 case INNER_MESSAGE_CODE_E.INNER_MESSAGE_CODE_RMP_DELETE_ENDPOINT:
                     mModel.DeleteControl(obj.Uid);

@@ -16,7 +16,7 @@ namespace MFWorkStation.Utility
         {
             public static int GetCurrentTimestamp()
             {
-                return Convert.ToInt32((DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds);
+                return Convert.ToInt32((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds);
             }
         }
 
@@ -24,7 +24,7 @@ namespace MFWorkStation.Utility
         {
             public static bool IsNumeric(string value)
             {
-                return System.Text.RegularExpressions.Regex.IsMatch(value, @"^[+-]?\d*[.]?\d*$");
+                return System.Text.RegularExpressions.Regex.IsMatch(value, @"^[+-]?(\d+[.]?\d*|[.]\d+)$");
             }
 
             public static bool IsInt(string value)
@@ -34,12 +34,12 @@ namespace MFWorkStation.Utility
 
             public static bool IsUnsign(string value)
             {
-                return System.Text.RegularExpressions.Regex.IsMatch(value, @"^\d*[.]?\d*$");
+                return System.Text.RegularExpressions.Regex.IsMatch(value, @"^(\d+[.]?\d*|[.]\d+)$");
             }
 
             public static bool isTel(string strInput)
             {
-                return System.Text.RegularExpressions.Regex.IsMatch(strInput, @"\d{3}-\d{8}|\d{4}-\d{7}");
+                return System.Text.RegularExpressions.Regex.IsMatch(strInput, @"^(\d{3}-\d{8}|\d{4}-\d{7})$");
             }
 
             public static bool isNull(string value)
@@ -189,7 +189,7 @@ namespace MFWorkStation.Utility
                 surface.LayoutTransform = null;
 
                 // Store the surface current size
-                var sizeTemp = new Size(surface.Width, surface.Height);
+                var sizeTemp = new Size(double.IsNaN(surface.Width) ? surface.ActualWidth : surface.Width, double.IsNaN(surface.Height) ? surface.ActualHeight : surface.Height);
 
                 surface.Measure(sizeTemp);
                 surface.Arrange(new Rect(sizeTemp));
@@ -247,7 +247,7 @@ namespace MFWorkStation.Utility
                     textBlock.Text, textBlock.FontSize);
             if (textWidth > textBlockActualWidth)
             {
-                while (textWidth > textBlockActualWidth)
+                while (textWidth > textBlockActualWidth && textBlock.FontSize > 1)
                 {
                     textBlock.FontSize -= 1;
                     if (textBlock.FontSize > limitedMaxTextFontSize)

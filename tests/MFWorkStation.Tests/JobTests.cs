@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Masuit.Tools.Logging;
 using MFWorkStation.Core;
 using MFWorkStation.Core.ConstDefine;
 using MFWorkStation.Core.Events;
@@ -180,6 +181,12 @@ namespace MFWorkStation.Tests
             Assert.Null(_core.getEndpoint("9"));
             Assert.Equal(OK, _core.GetSlaveVendorInfo(Port, "12", ref info));
             Assert.Equal(OK, _core.SetSlaveAddress(Port, "12", 9));
+
+            // 新站号已在列表中：替换不出错，新站号下是被替换的端点
+            WidgetControlModel other = new WidgetControlModel();
+            _core.NewEndpoint("5", other);
+            _core.ReplaceEndpoint("5", "12");
+            Assert.Same(other, _core.getEndpoint("12"));
             _core.RemoveEndpoint("12");
 
             Assert.Equal(OK, _core.GivePassword(Port, "3", 1506));
@@ -224,6 +231,20 @@ namespace MFWorkStation.Tests
 
             bool[] coils = null;
             Assert.Equal(ERROR_CODE_E.RESULT_UART_RW_EXCEPTION, ModbusHelper.Instance.ReadCoils(Port, CORE_MBFUNC_CODE.MBC_READ_COIL, 3, 0, 1, 200, ref coils));
+
+            // 读输入线圈发出功能码 2（传感器不支持，异常应答记入日志）
+            List<string> log = new List<string>();
+            Action<string> collect = log.Add;
+            LogManager.Event += collect;
+            try
+            {
+                Assert.Equal(ERROR_CODE_E.RESULT_UART_RW_EXCEPTION, ModbusHelper.Instance.ReadCoils(Port, CORE_MBFUNC_CODE.MBC_READ_INPUT_COIL, 3, 0, 1, 200, ref coils));
+            }
+            finally
+            {
+                LogManager.Event -= collect;
+            }
+            Assert.Contains(log, line => line.Contains("功能码2 "));
         }
     }
 }

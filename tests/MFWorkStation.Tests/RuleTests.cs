@@ -1,3 +1,4 @@
+using System;
 using MFWorkStation.Core.ConstDefine;
 using Xunit;
 using static MFWorkStation.Core.ConstDefine.Consts;
@@ -32,6 +33,41 @@ namespace MFWorkStation.Tests
             Assert.True(Validation.IsInt("12"));
             Assert.False(Validation.IsInt("-"));
             Assert.False(Validation.IsInt("1a"));
+        }
+
+        /// <summary>
+        /// 数值校验：空串、单独的符号或小数点不是数
+        /// </summary>
+        [Fact]
+        public void NumbersNeedADigit()
+        {
+            Assert.True(Validation.IsNumeric("-1.5"));
+            Assert.True(Validation.IsUnsign(".5"));
+            foreach (string value in new[] { "", "+", "." })
+            {
+                Assert.False(Validation.IsNumeric(value));
+                Assert.False(Validation.IsUnsign(value));
+            }
+        }
+
+        /// <summary>
+        /// Unix 时间戳与本机时区无关
+        /// </summary>
+        [Fact]
+        public void TimestampIgnoresLocalTimeZone()
+        {
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.InRange(Time.GetCurrentTimestamp() - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), -2, 2);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         /// <summary>

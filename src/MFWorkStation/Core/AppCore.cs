@@ -13,7 +13,7 @@ namespace MFWorkStation.Core
     public class AppCore
     {
         private static AppCore _singleInstance = new AppCore();
-        private readonly Thread _T1 = new Thread(ThreadProc_AutoReadSensorData);
+        private Thread _T1 = new Thread(ThreadProc_AutoReadSensorData);
         private Thread _T2;
 
         private readonly Dictionary<string, WidgetControlModel> mEndpointMap = new Dictionary<string, WidgetControlModel>();
@@ -68,8 +68,10 @@ namespace MFWorkStation.Core
             this.bThreadTerminateFlag = false;
             if (!this._T1.IsAlive)
             {
+                this._T1 = new Thread(ThreadProc_AutoReadSensorData);
                 this._T1.Start(this);
             }
+            Instance.Aggregator.GetEvent<InnerMessageEvent>().Unsubscribe(this.OnInnerMessageEvent);
             Instance.Aggregator.GetEvent<InnerMessageEvent>().Subscribe(this.OnInnerMessageEvent);
 
         }
@@ -264,24 +266,27 @@ namespace MFWorkStation.Core
         public WidgetControlModel getEndpoint(string slaveid)
         {
             WidgetControlModel ep = null;
+            mEndpointContainerMutexGuard.WaitOne();
             if (mEndpointMap.ContainsKey(slaveid))
             {
                 ep = mEndpointMap[slaveid];
             }
+            mEndpointContainerMutexGuard.ReleaseMutex();
             return ep;
         }
 
         public void ReplaceEndpoint(string slaveid, string new_slaveid)
         {
+            mEndpointContainerMutexGuard.WaitOne();
             if (!mEndpointMap.ContainsKey(slaveid))
             {
+                mEndpointContainerMutexGuard.ReleaseMutex();
                 return;
             }
 
-            mEndpointContainerMutexGuard.WaitOne();
             WidgetControlModel ep = mEndpointMap[slaveid];
             mEndpointMap.Remove(slaveid);
-            mEndpointMap.Add(new_slaveid, ep);
+            mEndpointMap[new_slaveid] = ep;
             mEndpointContainerMutexGuard.ReleaseMutex();
         }
 

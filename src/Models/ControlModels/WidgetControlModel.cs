@@ -301,6 +301,7 @@ namespace MFWorkStation.Models.ControlModels
             if ((int)AppCore.Instance.GetSlaveAccFlow(UartPortName, Slaveid, ref accFlow) == 0)
             {
                 this.AccSet = (this.ModelType == 0) ? accFlow / 100.0 : accFlow / 1000.0;
+                this._accflow = this.AccSet;
             }
             byte firmwareVersion = 0;
             if ((int)AppCore.Instance.GetSlaveFirmwareVersion(this._UartPortName, this._Slaveid, ref firmwareVersion) == 0)

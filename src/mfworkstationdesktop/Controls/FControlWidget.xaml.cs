@@ -54,8 +54,8 @@ namespace MFWorkStation.Controls
             {
                 case 0:
                     {
-                        ushort modslaveid = ushort.Parse(Model.ModSlaveid);
-                        if (modslaveid < 1 || modslaveid > 254)
+                        ushort modslaveid;
+                        if (!ushort.TryParse(Model.ModSlaveid, out modslaveid) || modslaveid < 1 || modslaveid > 254)
                         {
                             var tmp = new CustomMessageBox("提示", "站号地址未在合理范围内（1~254）！", CustomMessageBox.DIALOG_ICON.PROMPT);
                             tmp.ShowDialog();
@@ -92,7 +92,7 @@ namespace MFWorkStation.Controls
                 case 1:
                     {
                         int mrange = ToolsUtility.FSensor.TranslateLocal2ModbusRangeCode((Consts.DEVICE_MEASURING_RANGE_CODE)Model.MeasuringRange);
-                        int fprange = int.Parse(Model.FRangeSelected);
+                        int fprange = (Model.FRangeSelected == null) ? mrange : int.Parse(Model.FRangeSelected);
                         if(fprange != mrange)
                         {
                             ERROR_CODE_E ret = AppCore.Instance.GivePassword(Model.UartPortName, Model.Slaveid, 1506);
@@ -139,9 +139,10 @@ namespace MFWorkStation.Controls
                             alarmset_low = 0;
 
                         if(alarmset_high > Consts.MeasuringRage[Model.MeasuringRange] ||
-                            alarmset_low > Consts.MeasuringRage[Model.MeasuringRange])
+                            alarmset_low > Consts.MeasuringRage[Model.MeasuringRange] ||
+                            alarmset_high < 0 || alarmset_low < 0)
                         {
-                            var tmp = new CustomMessageBox("提示", "您设置的报警值不能超过该设备的最大量程值！", CustomMessageBox.DIALOG_ICON.PROMPT);
+                            var tmp = new CustomMessageBox("提示", "您设置的报警值不能小于0或者超过该设备的最大量程值！", CustomMessageBox.DIALOG_ICON.PROMPT);
                             tmp.ShowDialog();
                             return;
                         }

@@ -114,13 +114,12 @@ namespace Modbus.Device
 
         public bool[] ReadCoils(byte slaveAddress, ushort startAddress, ushort numberOfPoints)
         {
-            byte[] data = Transport.Exchange(slaveAddress, 1, Words(startAddress, numberOfPoints));
-            bool[] coils = new bool[numberOfPoints];
-            for (int i = 0; i < numberOfPoints; i++)
-            {
-                coils[i] = ((data[1 + i / 8] >> (i % 8)) & 1) != 0;
-            }
-            return coils;
+            return ReadBits(1, slaveAddress, startAddress, numberOfPoints);
+        }
+
+        public bool[] ReadInputs(byte slaveAddress, ushort startAddress, ushort numberOfPoints)
+        {
+            return ReadBits(2, slaveAddress, startAddress, numberOfPoints);
         }
 
         public ushort[] ReadHoldingRegisters(byte slaveAddress, ushort startAddress, ushort numberOfPoints)
@@ -159,6 +158,17 @@ namespace Modbus.Device
         public void WriteMultipleRegisters(byte slaveAddress, ushort startAddress, ushort[] data)
         {
             WriteMultiple(16, slaveAddress, startAddress, (ushort)data.Length, Words(data));
+        }
+
+        private bool[] ReadBits(byte functionCode, byte slaveAddress, ushort startAddress, ushort numberOfPoints)
+        {
+            byte[] data = Transport.Exchange(slaveAddress, functionCode, Words(startAddress, numberOfPoints));
+            bool[] bits = new bool[numberOfPoints];
+            for (int i = 0; i < numberOfPoints; i++)
+            {
+                bits[i] = ((data[1 + i / 8] >> (i % 8)) & 1) != 0;
+            }
+            return bits;
         }
 
         private ushort[] ReadRegisters(byte functionCode, byte slaveAddress, ushort startAddress, ushort numberOfPoints)

@@ -58,7 +58,14 @@ namespace MFWorkStation.Core.Modbus
                     try
                     {
                         _Master.Transport.ReadTimeout = readtimeout;
-                        result = _Master.ReadCoils((byte)slaveAddress, startAddress, numberOfPoints);
+                        if (functionCode == CORE_MBFUNC_CODE.MBC_READ_COIL)
+                        {
+                            result = _Master.ReadCoils((byte)slaveAddress, startAddress, numberOfPoints);
+                        }
+                        else
+                        {
+                            result = _Master.ReadInputs((byte)slaveAddress, startAddress, numberOfPoints);
+                        }
                         _SemGuard.Release();
                     }
                     catch (Exception ex)
