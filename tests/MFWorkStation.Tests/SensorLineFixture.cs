@@ -37,7 +37,7 @@ namespace MFWorkStation.Tests
         public void Dispose()
         {
             // StopCoreEventProcess 用 Thread.Abort，.NET 10 不支持（程序本身运行于 .NET Framework）：只置结束标志
-            AppCore.Instance.CoreRunningFlag = true;
+            AppCore.Instance.CoreTerminateFlag = true;
             ModbusHelper.Instance.DeleteNewModbusOperator(AppPort);
             Line.Dispose();
             _socat.Kill();

@@ -13,8 +13,8 @@ namespace MFWorkStation.Core
     public class AppCore
     {
         private static AppCore _singleInstance = new AppCore();
-        private Thread _T1 = new Thread(ThreadProc_AutoReadSensorData);
-        private Thread _T2;
+        private Thread _AutoReadSensorDataThread = new Thread(ThreadProc_AutoReadSensorData);
+        private Thread _AutoSearchingThread;
 
         private readonly Dictionary<string, WidgetControlModel> mEndpointMap = new Dictionary<string, WidgetControlModel>();
         private readonly Mutex mEndpointContainerMutexGuard = new Mutex(false);
@@ -22,7 +22,7 @@ namespace MFWorkStation.Core
         // 线程结束标志
         private bool bThreadTerminateFlag;
         private bool bAutoUpdateDeviceData = false;
-        public bool CoreRunningFlag
+        public bool CoreTerminateFlag
         {
             get => bThreadTerminateFlag;
             set => bThreadTerminateFlag = value;
@@ -66,10 +66,10 @@ namespace MFWorkStation.Core
         public void StartCoreEventProcess()
         {
             this.bThreadTerminateFlag = false;
-            if (!this._T1.IsAlive)
+            if (!this._AutoReadSensorDataThread.IsAlive)
             {
-                this._T1 = new Thread(ThreadProc_AutoReadSensorData);
-                this._T1.Start(this);
+                this._AutoReadSensorDataThread = new Thread(ThreadProc_AutoReadSensorData);
+                this._AutoReadSensorDataThread.Start(this);
             }
             Instance.Aggregator.GetEvent<InnerMessageEvent>().Unsubscribe(this.OnInnerMessageEvent);
             Instance.Aggregator.GetEvent<InnerMessageEvent>().Subscribe(this.OnInnerMessageEvent);
@@ -80,14 +80,14 @@ namespace MFWorkStation.Core
         {
             this.bThreadTerminateFlag = true;
 
-            if ((this._T1 != null) && this._T1.IsAlive)
+            if ((this._AutoReadSensorDataThread != null) && this._AutoReadSensorDataThread.IsAlive)
             {
-                this._T1.Abort();
+                this._AutoReadSensorDataThread.Abort();
             }
 
-            if ((this._T2 != null) && this._T2.IsAlive)
+            if ((this._AutoSearchingThread != null) && this._AutoSearchingThread.IsAlive)
             {
-                this._T2.Abort();
+                this._AutoSearchingThread.Abort();
             }
         }
 
@@ -106,7 +106,7 @@ namespace MFWorkStation.Core
         /// <param name="o">未使用</param>
         private static void ThreadProc_AutoReadSensorData(object o)
         {
-            while (!Instance.CoreRunningFlag)
+            while (!Instance.CoreTerminateFlag)
             {
                 if (Instance.AutoUpdateData)
                 {
@@ -204,20 +204,20 @@ namespace MFWorkStation.Core
         /// <param name="sUartNameString">串口名称</param>
         public void StartAutoSearching(string sUartNameString)
         {
-            if ((this._T2 != null) && this._T2.IsAlive)
+            if ((this._AutoSearchingThread != null) && this._AutoSearchingThread.IsAlive)
             {
                 return;
             }
 
-            this._T2 = new Thread(ThreadProc_AutoSearching);
+            this._AutoSearchingThread = new Thread(ThreadProc_AutoSearching);
 
             _IsAutoSearchRunning = true;
-            this._T2.Start(sUartNameString);
+            this._AutoSearchingThread.Start(sUartNameString);
         }
 
         public void StopAutoSearching()
         {
-            if (this._T2 == null || !this._T2.IsAlive)
+            if (this._AutoSearchingThread == null || !this._AutoSearchingThread.IsAlive)
             {
                 return;
             }
