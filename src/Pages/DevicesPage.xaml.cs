@@ -101,7 +101,7 @@ namespace MFWorkStation.Pages
 
             //Rows number = M /_Grid_Widgets_Container_Colums, if M can't be divided by _ Grid_Widgets_ Container_ Colums, Rows numeer ++.
             //limited minHeight = 285
-            _Grid_Widgets_Container_Colums = Math.Max(1, (int)(wtemp / 980));
+            _Grid_Widgets_Container_Colums = Math.Max(1, (int)(wtemp / BaseControl.LimitedMinControlWidth));
             _Grid_Widgets_Container_Rows = mModel.AllControls.Count() / _Grid_Widgets_Container_Colums;
 
             if ((_Grid_Widgets_Container_Colums * _Grid_Widgets_Container_Rows) < mModel.AllControls.Count())

@@ -220,7 +220,7 @@ namespace MFWorkStation.Controls
                 AppCore.Instance.Aggregator.GetEvent<ControlUpdateMessageEvent>().Publish(
                     new ControlUpdateMessage()
                     {
-                        Code = 10,
+                        Code = (int)MFWorkStation.Core.ConstDefine.Consts.CONTROL_MESSAGE_CODE_E.CONTROL_MESSAGE_CODE_CHOOSING,
                         slaveid = _Model.Slaveid.ToString(),
                         Endpoint = _Model
                     }

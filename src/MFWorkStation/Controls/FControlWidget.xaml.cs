@@ -186,7 +186,7 @@ namespace MFWorkStation.Controls
                             return;
                         }
 
-                        if(Model.ModelType == 0)
+                        if(Model.ModelType == (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_LZR)
                         {
                             acc = acc * 100;
                         }
@@ -198,7 +198,7 @@ namespace MFWorkStation.Controls
                         ret = AppCore.Instance.SetAcc(Model.UartPortName, Model.Slaveid, (uint)(acc));
                         if (ret != ERROR_CODE_E.RESULT_SUCCESS)
                         {
-                            if (Model.ModelType != 0)
+                            if (Model.ModelType != (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_LZR)
                             {
                                 var tmp = new CustomMessageBox("错误", "总量设置失败，请重试！", CustomMessageBox.DIALOG_ICON.ERROR);
                                 tmp.ShowDialog();
@@ -250,7 +250,7 @@ namespace MFWorkStation.Controls
                         ret = AppCore.Instance.SetFlowControlConfig(
                             Model.UartPortName, 
                             Model.Slaveid, 
-                            (ushort)((Model.TargetFlowSetEnable) ? 1 : 0),
+                            Model.TargetFlowSetEnable ? CORE_RCSW_CODE.RCSW_ENABLE : CORE_RCSW_CODE.RCSW_DISABLE,
                             (ushort)(flow_set));
                         if (ret != ERROR_CODE_E.RESULT_SUCCESS)
                         {

@@ -181,7 +181,7 @@ namespace MFWorkStation.Core
                 );
 
 
-                if (ModbusHelper.Instance.ReadRegisters(uart_port_name, 3, addr, 0, 2, Instance.MODBUS_RW_TIMEOUT_MS, ref res) == ERROR_CODE_E.RESULT_SUCCESS)
+                if (ModbusHelper.Instance.ReadRegisters(uart_port_name, CORE_MBFUNC_CODE.MBC_READ_REGISTER, addr, 0, 2, Instance.MODBUS_RW_TIMEOUT_MS, ref res) == ERROR_CODE_E.RESULT_SUCCESS)
                 {
                     Instance.Aggregator.GetEvent<InnerMessageEvent>().Publish(
                     new InnerMessage

@@ -217,10 +217,10 @@ namespace MFWorkStation.Models.ControlModels
                     {
                         switch (this.ModelType)
                         {
-                            case 0:
+                            case (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_LZR:
                                 {
-                                    if (this.MeasuringRange == 0
-                                        || this.MeasuringRange == 2)
+                                    if (this.MeasuringRange == (int)DEVICE_MEASURING_RANGE_CODE.MEASURING_RANGE_5L
+                                        || this.MeasuringRange == (int)DEVICE_MEASURING_RANGE_CODE.MEASURING_RANGE_20L)
                                     {
                                         this._instantflow = double.Parse(obj.Value) / 100;
                                     }
@@ -230,10 +230,10 @@ namespace MFWorkStation.Models.ControlModels
                                     }
                                 }
                                 break;
-                            case 1:
-                            case 2:
+                            case (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MFM:
+                            case (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MFC:
                                 {
-                                    if (this.MeasuringRange <= 4)
+                                    if (this.MeasuringRange <= (int)DEVICE_MEASURING_RANGE_CODE.MEASURING_RANGE_100L)
                                     {
                                         this._instantflow = double.Parse(obj.Value) / 100;
                                     }
@@ -251,7 +251,7 @@ namespace MFWorkStation.Models.ControlModels
                     break;
                 case REALTIME_DATA_CODE_E.REALTIME_DATA_CODE_FSENSOR_ACC_DATA:
                     {
-                        this._accflow = (this.ModelType == 0) ? double.Parse(obj.Value) / 100 : double.Parse(obj.Value) / 1000;
+                        this._accflow = (this.ModelType == (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_LZR) ? double.Parse(obj.Value) / 100 : double.Parse(obj.Value) / 1000;
                         RaisePropertyChanged("AccFlowFormatted");
                     }
                     break;
@@ -263,14 +263,14 @@ namespace MFWorkStation.Models.ControlModels
         public void OnloadingConfig()
         {
             ushort instantFlow = 0;
-            if ((int)AppCore.Instance.GetSlaveInstantFlow(this._UartPortName, this._Slaveid, ref instantFlow) == 0)
+            if (AppCore.Instance.GetSlaveInstantFlow(this._UartPortName, this._Slaveid, ref instantFlow) == ERROR_CODE_E.RESULT_SUCCESS)
             {
                 switch (this.ModelType)
                 {
-                    case 0:
+                    case (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_LZR:
                         {
-                            if (this.MeasuringRange == 0
-                                || this.MeasuringRange == 2)
+                            if (this.MeasuringRange == (int)DEVICE_MEASURING_RANGE_CODE.MEASURING_RANGE_5L
+                                || this.MeasuringRange == (int)DEVICE_MEASURING_RANGE_CODE.MEASURING_RANGE_20L)
                             {
                                 this._instantflow = instantFlow / 100.0;
                             }
@@ -280,10 +280,10 @@ namespace MFWorkStation.Models.ControlModels
                             }
                         }
                         break;
-                    case 1:
-                    case 2:
+                    case (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MFM:
+                    case (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MFC:
                         {
-                            if (this.MeasuringRange <= 4)
+                            if (this.MeasuringRange <= (int)DEVICE_MEASURING_RANGE_CODE.MEASURING_RANGE_100L)
                             {
                                 this._instantflow = instantFlow / 100.0;
                             }
@@ -298,13 +298,13 @@ namespace MFWorkStation.Models.ControlModels
                 }
             }
             uint accFlow = 0;
-            if ((int)AppCore.Instance.GetSlaveAccFlow(UartPortName, Slaveid, ref accFlow) == 0)
+            if (AppCore.Instance.GetSlaveAccFlow(UartPortName, Slaveid, ref accFlow) == ERROR_CODE_E.RESULT_SUCCESS)
             {
-                this.AccSet = (this.ModelType == 0) ? accFlow / 100.0 : accFlow / 1000.0;
+                this.AccSet = (this.ModelType == (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_LZR) ? accFlow / 100.0 : accFlow / 1000.0;
                 this._accflow = this.AccSet;
             }
             byte firmwareVersion = 0;
-            if ((int)AppCore.Instance.GetSlaveFirmwareVersion(this._UartPortName, this._Slaveid, ref firmwareVersion) == 0)
+            if (AppCore.Instance.GetSlaveFirmwareVersion(this._UartPortName, this._Slaveid, ref firmwareVersion) == ERROR_CODE_E.RESULT_SUCCESS)
             {
                 if (firmwareVersion >= 0x40)
                 {
@@ -315,11 +315,11 @@ namespace MFWorkStation.Models.ControlModels
                     this._FirmVersion = string.Format("{0}.{1:00}", highbit, lowbit);
                 }
             }
-            if (ModelType == 1
-                || ModelType == 2)
+            if (ModelType == (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MFM
+                || ModelType == (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MFC)
             {
                 ushort[] alarmset = new ushort[2];
-                if ((int)AppCore.Instance.GetAlarmingConfig(UartPortName, Slaveid, ref alarmset) == 0)
+                if (AppCore.Instance.GetAlarmingConfig(UartPortName, Slaveid, ref alarmset) == ERROR_CODE_E.RESULT_SUCCESS)
                 {
                     this.AlarmingSetHigh = alarmset[0];
                     this.AlarmingSetLow = alarmset[1];
@@ -328,18 +328,18 @@ namespace MFWorkStation.Models.ControlModels
 
                 }
             }
-            if (ModelType == 1)
+            if (ModelType == (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MFM)
             {
                 this.ModSlaveid = Slaveid;
                 this.FRangeSelected = ToolsUtility.FSensor.TranslateLocal2ModbusRangeCode((DEVICE_MEASURING_RANGE_CODE)this.MeasuringRange).ToString();
             }
-            if (ModelType == 2)
+            if (ModelType == (int)DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MFC)
             {
                 ushort[] flowcfg = new ushort[2];
-                if ((int)AppCore.Instance.GetFlowControlConfig(UartPortName, Slaveid, ref flowcfg) == 0)
+                if (AppCore.Instance.GetFlowControlConfig(UartPortName, Slaveid, ref flowcfg) == ERROR_CODE_E.RESULT_SUCCESS)
                 {
-                    this.TargetFlowSetEnable = flowcfg[0] == 1;
-                    if (MeasuringRange <= 4)
+                    this.TargetFlowSetEnable = flowcfg[0] == CORE_RCSW_CODE.RCSW_ENABLE;
+                    if (MeasuringRange <= (int)DEVICE_MEASURING_RANGE_CODE.MEASURING_RANGE_100L)
                         this.TargetFlowSet = flowcfg[1] / 100.0;
                     else
                         this.TargetFlowSet = flowcfg[1] / 10.0;
