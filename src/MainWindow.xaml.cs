@@ -298,7 +298,6 @@ namespace MFWorkStation
                     break;
                 case INNER_MESSAGE_CODE_E.INNER_MESSAGE_CODE_MBSLAVE_UPDATE:
                     string mb_slaveid = obj.Uid;
-                    ushort[] regdata  = (ushort[])obj.Content;
 
                     mModel.PromptString2 = $"发现站号为{mb_slaveid}的设备";
                     Application.Current.Dispatcher.Invoke(new Action(() =>

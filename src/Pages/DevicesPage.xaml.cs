@@ -89,7 +89,6 @@ namespace MFWorkStation.Pages
         {
             //Reload the entire widgets
             double wtemp = Grid_Widgets_Container_Frame.ActualWidth;
-            double htemp = Grid_Widgets_Container_Frame.ActualHeight;
 
             Grid_Widgets_Container_Frame.RowDefinitions.Clear();
             Grid_Widgets_Container_Frame.ColumnDefinitions.Clear();

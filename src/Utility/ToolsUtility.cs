@@ -465,8 +465,7 @@ namespace MFWorkStation.Utility
             /// <returns></returns>
             public static Core.ConstDefine.Consts.DEVICE_MEASURING_RANGE_CODE GetSensorFRange(Core.ConstDefine.SlaveVendorInfo vendorInfo)
             {
-                int fCode = ((vendorInfo.vendor1 >> 8) & 0xFF);
-                return TranslateModbusRangeCode2Local((Byte)fCode);
+                return TranslateModbusRangeCode2Local((vendorInfo.vendor1 >> 8) & 0xFF);
             }
 
             /// <summary>
@@ -478,8 +477,7 @@ namespace MFWorkStation.Utility
             {
                 Core.ConstDefine.Consts.DEVICE_MODEL_TYPE_CODE ret_code = Core.ConstDefine.Consts.DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_MAX;
 
-                int MODEL_TYPE = ((vendorInfo.vendor2) & 0xFF);
-                switch (MODEL_TYPE)
+                switch (vendorInfo.vendor2 & 0xFF)
                 {
                     case 0:
                         ret_code = Core.ConstDefine.Consts.DEVICE_MODEL_TYPE_CODE.DEVICE_MODEL_TYPE_LZR;

@@ -100,7 +100,7 @@ namespace MFWorkStation.Controls
         {
             if(obj.Code == (int)MFWorkStation.Core.ConstDefine.Consts.CONTROL_MESSAGE_CODE_E.CONTROL_MESSAGE_CODE_CHOOSING)
             {
-                if ((obj.slaveid != _Model.Slaveid.ToString()) && _Model != null && _Model.Choosing )
+                if ((obj.slaveid != _Model.Slaveid) && _Model != null && _Model.Choosing )
                 {
                     _Model.Choosing = false;
                 }
@@ -221,7 +221,7 @@ namespace MFWorkStation.Controls
                     new ControlUpdateMessage()
                     {
                         Code = (int)MFWorkStation.Core.ConstDefine.Consts.CONTROL_MESSAGE_CODE_E.CONTROL_MESSAGE_CODE_CHOOSING,
-                        slaveid = _Model.Slaveid.ToString(),
+                        slaveid = _Model.Slaveid,
                         Endpoint = _Model
                     }
                 );
