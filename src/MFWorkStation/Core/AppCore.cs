@@ -93,7 +93,7 @@ namespace MFWorkStation.Core
 
         private void OnInnerMessageEvent(InnerMessage obj)
         {
-            if (obj.Code == CORE_INNER_MSG.MSG_SERVIE_REMOVE_OBTAINED)
+            if (obj.Code == CORE_INNER_MSG.MSG_DELETE_ENDPOINT)
             {
                 this.RemoveEndpoint(obj.Uid);
             }

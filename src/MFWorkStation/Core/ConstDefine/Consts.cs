@@ -22,7 +22,7 @@ namespace MFWorkStation.Core.ConstDefine
             public const int MSG_SEARCH_ADDRESS = 103;
             public const int MSG_SEARCH_COMPLETED = 102;
             public const int MSG_FOUND_ADDRESS_NOTIFY = 110;
-            public const int MSG_SERVIE_REMOVE_OBTAINED = 203;
+            public const int MSG_DELETE_ENDPOINT = 203;
         }
 
         public class DEC_MESSAGE_CODE_E
